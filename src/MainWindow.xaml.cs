@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Security;
 using System.Windows;
 using Microsoft.Win32;
 
@@ -11,8 +12,8 @@ namespace ToggleTouch
     public partial class MainWindow
     {
         /// <summary>
-        /// Opened writable once and reused by every handler, the revert on close and the finalizer;
-        /// null when the key is missing or cannot be opened.
+        /// Opened writable at start and again on UNDO, and used by every handler, the revert on close
+        /// and the finalizer; null when the key is missing or cannot be opened.
         /// </summary>
         private RegistryKey m_touchRegKey;
         private bool m_isChangesApplied;
@@ -30,7 +31,18 @@ namespace ToggleTouch
         /// </summary>
         private void TouchIsEnabledCheck()
         {
-            m_touchRegKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Wisp\Touch\", true);
+            // UNDO calls this again, so the handle opened before is closed first.
+            m_touchRegKey?.Close();
+            try
+            {
+                m_touchRegKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Wisp\Touch\", true);
+            }
+            catch (SecurityException)
+            {
+                // Without administrator rights the writable open is refused: no key, so the
+                // default message below is shown.
+                m_touchRegKey = null;
+            }
 
             int? touchIsEnabled = null;
             // TouchGate reads as 1 for enabled and 0 for disabled; a missing key or value leaves
