@@ -160,7 +160,8 @@ namespace ToggleTouch
                 return;
 
             // The value is read back and inverted rather than restored from a saved copy; this
-            // matches the original only because one change at most is pending.
+            // gives back the value from before the change only because one change at most is
+            // pending.
             if ((int)m_touchRegKey.GetValue("TouchGate") == 0)
                 m_touchRegKey.SetValue("TouchGate", 1);
             else if ((int)m_touchRegKey.GetValue("TouchGate") == 1)
